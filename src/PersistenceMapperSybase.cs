@@ -86,10 +86,10 @@ namespace Eco.Persistence {
       // both get the shared connection.
       lock (Connection) {
         if (m_ConnectionBusy) {
-          AseConnection connection2 = new AseConnection();
-          connection2.ConnectionString = Connection.ConnectionString;
-          connection2.NamedParameters = Connection.NamedParameters;
-          return new SybaseIDatabaseImpl(connection2, SqlDatabaseConfig);
+          AseConnection copiedConnection = new AseConnection();
+          copiedConnection.ConnectionString = Connection.ConnectionString;
+          copiedConnection.NamedParameters = Connection.NamedParameters;
+          return new SybaseIDatabaseImpl(copiedConnection, SqlDatabaseConfig);
         }
         m_ConnectionBusy = true;
         return new SybaseIDatabaseImpl(Connection, SqlDatabaseConfig);
