@@ -101,7 +101,7 @@ namespace Eco.Persistence.Sybase.Ase {
       if (length > 0)
         return String.Format("UNIVARCHAR({0})", length);
       else
-        return String.Format("UNIVARCHAR(1024)", length);
+        return "UNIVARCHAR(1024)";
     }
 
     public String DefaultDbValue(String modeledValue, SqlDatabaseConfig sqlDatabaseConfig) {
